@@ -3,7 +3,7 @@ using System.Management;
 namespace Actualizador_Pie_Ticket
 {
     /// <summary>
-    /// Helpers for opening a WMI scope on a named machine; nothing else in these files calls them.
+    /// Helpers for opening a WMI scope on a named machine; COMPortInfo opens its scope through them.
     /// </summary>
     class ProcessConnection
     {
