@@ -206,13 +206,11 @@ namespace Actualizador_Pie_Ticket
             impresora.SendCmd("PH98");
             array5 = (byte[])impresora.SerialPortInputBuffer.Clone();
 
-            // Only the footer replies are checked, and 6 is the ASCII ACK byte; the rate replies
-            // in array2 and array3 are kept but never examined, so a rejected rate command still
-            // reports success.
-            if (array4[0] == 006 && array5[0] == 006)
+            // Success only when the rate and footer replies are all ACK (the ASCII byte 6).
+            if (array2[0] == 006 && array3[0] == 006 && array4[0] == 006 && array5[0] == 006)
             {
                 Console.WriteLine("Proceso realizado CON EXITO.");
-                // Sent only after both footer commands were acknowledged.
+                // Sent only after all four commands were acknowledged.
                 impresora.SendCmd("D");
             }
             else

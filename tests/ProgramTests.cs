@@ -81,6 +81,7 @@ public class ProgramTests
 
     [Theory]
     [InlineData("PH98=Tasa G 16%\n")]
+    [InlineData("Tax1=1600\n")]
     public void RefusedCommandReportsErrorAndPrintsNoReport(string missingSetting)
     {
         var (output, dir) = RunOnCom3(Ready.Replace(missingSetting, ""));
