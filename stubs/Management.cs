@@ -6,7 +6,7 @@ using System.IO;
 
 namespace System.Management
 {
-    public enum ImpersonationLevel { Default, Impersonate }
+    public enum ImpersonationLevel { Impersonate }
 
     public enum AuthenticationLevel { Default }
 
