@@ -173,8 +173,7 @@ namespace Actualizador_Pie_Ticket
         /// </summary>
         private static void menuInicio()
         {
-            byte[] array1;
-            byte[] array2, array3, array4, array5;
+            byte[] respuestaPT, respuestaPt, respuestaPH97, respuestaPH98;
 
             Console.Clear();
 
@@ -187,27 +186,27 @@ namespace Actualizador_Pie_Ticket
                 impresora.SendCmd("PT112001080012700");
                 // Each reply buffer is cloned because the next SendCmd reuses
                 // SerialPortInputBuffer.
-                array2 = (byte[])impresora.SerialPortInputBuffer.Clone();
+                respuestaPT = (byte[])impresora.SerialPortInputBuffer.Clone();
                 impresora.SendCmd("Pt");
-                array3 = (byte[])impresora.SerialPortInputBuffer.Clone();
+                respuestaPt = (byte[])impresora.SerialPortInputBuffer.Clone();
             }
             else
             {
                 impresora.SendCmd("PT212002080022700");
-                array2 = (byte[])impresora.SerialPortInputBuffer.Clone();
+                respuestaPT = (byte[])impresora.SerialPortInputBuffer.Clone();
                 impresora.SendCmd("Pt");
-                array3 = (byte[])impresora.SerialPortInputBuffer.Clone();
+                respuestaPt = (byte[])impresora.SerialPortInputBuffer.Clone();
             }
 
             Console.WriteLine("Programando Pie de Ticket...");
 
             impresora.SendCmd("PH97");
-            array4 = (byte[])impresora.SerialPortInputBuffer.Clone();
+            respuestaPH97 = (byte[])impresora.SerialPortInputBuffer.Clone();
             impresora.SendCmd("PH98");
-            array5 = (byte[])impresora.SerialPortInputBuffer.Clone();
+            respuestaPH98 = (byte[])impresora.SerialPortInputBuffer.Clone();
 
             // Success only when the rate and footer replies are all ACK (the ASCII byte 6).
-            if (array2[0] == 006 && array3[0] == 006 && array4[0] == 006 && array5[0] == 006)
+            if (respuestaPT[0] == 006 && respuestaPt[0] == 006 && respuestaPH97[0] == 006 && respuestaPH98[0] == 006)
             {
                 Console.WriteLine("Proceso realizado CON EXITO.");
                 // Sent only after all four commands were acknowledged.
