@@ -26,7 +26,7 @@ namespace Actualizador_Pie_Ticket
 
             TfhkaNet.IF.VE.S1PrinterData S1;
             TfhkaNet.IF.PrinterStatus Prmstatus;
-            int qOfTotalDocs;
+            int qOfInvoicesToday;
             int qOfCreditNotesToday;
             int qOfDebitNotesToday;
             List<string> ListaPuertos = new List<string>();
@@ -85,13 +85,13 @@ namespace Actualizador_Pie_Ticket
                                     // menuInicio sends.
                                     tipoImpuesto = EstatusS3.TypeTax1;
                                 }
-                                qOfTotalDocs = S1.QuantityOfInvoicesToday;
+                                qOfInvoicesToday = S1.QuantityOfInvoicesToday;
                                 qOfCreditNotesToday = S1.QuantityOfCreditNotesToday;
                                 qOfDebitNotesToday = S1.QuantityOfDebitNotesToday;
                                 // A closing report resets today's invoice, credit note and debit
                                 // note counters, so all three at zero is taken as proof it was
                                 // issued.
-                                if (qOfTotalDocs == 0 && qOfCreditNotesToday == 0 && qOfDebitNotesToday == 0)
+                                if (qOfInvoicesToday == 0 && qOfCreditNotesToday == 0 && qOfDebitNotesToday == 0)
                                 {
                                     Console.WriteLine("Reporte Z Emitido----> Verificado");
                                 }
